@@ -10,6 +10,7 @@ using System.Windows;
 using Common.ImageQuality.CommonData;
 using ImageQuality;
 using SIUtility = ImageQuality.SIUtility;
+using CommonData = Common.ImageQuality.CommonData;
 using Collection.LCC;
 using Nova.SampleFrameWork.Utilities;
 using Common.Params;

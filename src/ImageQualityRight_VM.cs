@@ -7,6 +7,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using Commom.Helper;
+using CommonData = Common.ImageQuality.CommonData;
 using Common.ImageQuality;
 using Common.ImageQuality.CommonData;
 using Common.ImageQuality.Enum;
@@ -51,12 +52,10 @@ namespace ImageQualityEngine.MVVM
 
         #region 里面一些私有字段
 
-        private ImageEngineCollectInfo imageEngineCollectInfo;
         private SolidColorBrush yellowBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF9E2D"));
 
         private bool brightnessBur = false;
         private byte[] _backUpData;
-        private bool _synSetting = true;
         private bool isEnbleEdit = false;
 
         private const string Tag = "ColorAssessReady";
@@ -123,9 +122,6 @@ namespace ImageQualityEngine.MVVM
         private LiveCharts.ChartValues<GrayLineDataModel> phaseChartValuesGreen;
         private double brightnessAfter;
         private double brightnessBefore;
-        private RelayCommand _colorAssess;
-        private RelayCommand _colorcustom;
-        private RelayCommand _synSettingCommand;
         private RelayCommand _editcolorcustom;
         private RelayCommand _delcolorcustom;
         private bool isAutoSelect;
@@ -165,16 +161,6 @@ namespace ImageQualityEngine.MVVM
         private RelayCommand sendGrayscale;
         private bool send18Bit;
         private bool _isColourTemperatureSpeedUp;
-        private ObservableCollection<int> bitWideItemSource;
-        private int selectBitWide;
-        private ObservableCollection<string> bitDepthItemSource;
-        private string selectBitDepthItem;
-        private int selectBitDepth;
-        private bool isCheckStartGrayLevel;
-        private ObservableCollection<int> grayLevelItemSource;
-        private int selectGrayLevelR;
-        private int selectGrayLevelG;
-        private int selectGrayLevelB;
 
         #endregion
 
@@ -256,7 +242,6 @@ namespace ImageQualityEngine.MVVM
         #region 销毁
 
 
-        private bool disposedValue;
 
 
         public void Dispose()
