@@ -306,14 +306,14 @@ namespace ImageQualityEngine.MVVM
         /// 获取速调节的同步信息
         /// </summary>
         /// <returns></returns>
-        private List<Tuple<CollectTypeEnum, bool>> GetSpeedUpList()
+        internal List<Tuple<CollectTypeEnum, bool>> GetSpeedUpList()
         {
             // Only colour temperature carries a speed-up flag to sync.
             List<Tuple<CollectTypeEnum, bool>> tuples = new List<Tuple<CollectTypeEnum, bool>>();
             tuples.Add(new Tuple<CollectTypeEnum, bool>(CollectTypeEnum.ColourTemperature, IsColourTemperatureSpeedUp));
             return tuples;
         }
-        private List<CollectTypeEnum> GetCollectTypeList()
+        internal List<CollectTypeEnum> GetCollectTypeList()
         {
             var collectTypeList = new List<CollectTypeEnum>();
             if (IsColourGamutSelect)    // 选中了色域
@@ -343,7 +343,7 @@ namespace ImageQualityEngine.MVVM
             return collectTypeList;
         }
 
-        private CollectFunEnum GetCollectFunEnum()
+        internal CollectFunEnum GetCollectFunEnum()
         {
             // Manual wins over Advanced, and Advanced over Auto, when several flags are true. With
             // none set the result is Automatically.

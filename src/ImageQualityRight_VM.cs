@@ -593,9 +593,9 @@ namespace ImageQualityEngine.MVVM
 
             if (ColourGamut_ItemSource != null && ColourGamut_ItemSource.Count > 0)
             {
-                // Saved indexes at or past the last entry fall back to 0. For example, with 5
-                // entries, indexes 4 and above select entry 0.
-                if (ON_OFF_State.Instance.ColorIndex >= ColourGamut_ItemSource?.Count - 1)//避免取值或配置文件未生效时，坐标轴红绿蓝三种标记值超过色品坐标图坐标轴定义
+                // Saved indexes past the last entry fall back to 0. For example, with 5 entries,
+                // indexes 5 and above select entry 0; index 4 selects the last entry.
+                if (ON_OFF_State.Instance.ColorIndex >= ColourGamut_ItemSource?.Count)//避免取值或配置文件未生效时，坐标轴红绿蓝三种标记值超过色品坐标图坐标轴定义
                 {
                     ON_OFF_State.Instance.ColorIndex = 0;
                 }

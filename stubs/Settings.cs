@@ -178,7 +178,7 @@ namespace Nova.DMLayer.Object
             var card = new ReceiverCard();
             foreach (var name in new[] { "Mode1", "Mode2" })
             {
-                card.ChipList.Add(new Chip
+                card.ChipList.Add(new ChipCommon.Chip
                 {
                     ModeName = name,
                     FrequencyDefaults = new List<FrequencyDefault> { new FrequencyDefault { FixedValue = 60, RangeValueMax = 60 }, new FrequencyDefault { FixedValue = 120, RangeValueMax = 120 } },
