@@ -46,12 +46,15 @@ namespace CA410
     public class LightGun : ILingtGunable
     {
         public bool IsConnected { get; set; }
+        /// <summary>The measuring rate; a reading integrates over one period (none while 0).</summary>
         public float Hz { get; set; }
 
         public MeasureInfo Measure()
         {
             if (!IsConnected)
                 throw new InvalidOperationException("The light gun is not connected.");
+            if (Hz > 0)
+                System.Threading.Thread.Sleep((int)(1000 / Hz));
             var shown = ImageQuality.ImageQualityCommon.Instance.ImageQualityCommand.ShownColor;
             return LightGunCommon.Instance.Panel.Emit(shown.Item1, shown.Item2, shown.Item3);
         }
