@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace ImageQualityExample
+{
+    public partial class App : Application
+    {
+    }
+}
