@@ -92,11 +92,11 @@ namespace ImageQualityEngine.MVVM
             }
             set
             {
-                // The input is rounded to one decimal, passed through FixLowGraySetDisplay, and
-                // rounded again. The result is then stored as a key in
-                // ModelCommonParam.GrayCoefficient, so setting this property also changes the
+                // The input is rounded to five decimals (the finest choice is 0.03125), passed
+                // through FixLowGraySetDisplay, and rounded again. The result is then stored as a key
+                // in ModelCommonParam.GrayCoefficient, so setting this property also changes the
                 // shared parameters.
-                _lowGraySet = Math.Round(ImageEngineConverter.FixLowGraySetDisplay(Math.Round(value, 1)), 1);
+                _lowGraySet = Math.Round(ImageEngineConverter.FixLowGraySetDisplay(Math.Round(value, 5)), 5);
                 int key = ImageEngineConverter.ConvertLowGraySetDisplayToKey(_lowGraySet);
                 ModelCommonParam.GrayCoefficient = key;
                 RaisePropertyChanged(nameof(LowGraySet));
