@@ -588,6 +588,7 @@ namespace ImageQualityEngine.MVVM
                 }
 
                 iChip.SelectIndex = index;
+                Splasher.Close();
                 return res;
             }
             else

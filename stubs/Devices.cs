@@ -39,7 +39,8 @@ namespace SI.ControllerMode.Equipment
     public class SelectedEquipmentManager
     {
         public static SelectedEquipmentManager Instance => Singleton.NormalSingleton<SelectedEquipmentManager>.Instance;
-        public List<EquipmentInfo> SelectedEquipmentList { get; set; } = new List<EquipmentInfo>();
+        /// <summary>The stand-in's one receiver card is selected.</summary>
+        public List<EquipmentInfo> SelectedEquipmentList { get; set; } = new List<EquipmentInfo> { new EquipmentInfo { Name = "Receiver card 1" } };
         public EquipmentConnectionMode SelectedEquipmentConnectionMode { get; set; } = EquipmentConnectionMode.Local;
         public bool IsUServer { get; set; }
     }
