@@ -12,14 +12,14 @@ namespace Common.ImageQuality.CommonData
     public static class ColorManagerCoefConvert
     {
         /// <summary>Scale of a colour-management coefficient: 1.0 is 1024.</summary>
-        public const int CoefficientScale = 1024;
+        private const int CoefficientScale = 1024;
 
         /// <summary>XYZ of a point from x, y and luminance.</summary>
         public static double[] ToXYZ(double x, double y, double lum)
             => y <= 0 ? new double[3] : new[] { x / y * lum, lum, (1 - x - y) / y * lum };
 
         /// <summary>Columns are the XYZ of the gamut's red, green and blue at full level.</summary>
-        public static double[,] PrimaryMatrix(ColorGamut gamut)
+        private static double[,] PrimaryMatrix(ColorGamut gamut)
         {
             var points = new[] { gamut.RedPoint, gamut.GreenPoint, gamut.BluePoint };
             var m = new double[3, 3];
@@ -31,7 +31,7 @@ namespace Common.ImageQuality.CommonData
             return m;
         }
 
-        public static double[,] Invert(double[,] m)
+        private static double[,] Invert(double[,] m)
         {
             double det = m[0, 0] * (m[1, 1] * m[2, 2] - m[1, 2] * m[2, 1]) - m[0, 1] * (m[1, 0] * m[2, 2] - m[1, 2] * m[2, 0]) + m[0, 2] * (m[1, 0] * m[2, 1] - m[1, 1] * m[2, 0]);
             if (Math.Abs(det) < 1e-12 || double.IsNaN(det)) return null;
@@ -45,7 +45,7 @@ namespace Common.ImageQuality.CommonData
             return inv;
         }
 
-        public static double[] Multiply(double[,] m, double[] v)
+        private static double[] Multiply(double[,] m, double[] v)
             => Enumerable.Range(0, 3).Select(r => m[r, 0] * v[0] + m[r, 1] * v[1] + m[r, 2] * v[2]).ToArray();
 
         private static bool Complete(ColorGamut g) => g?.RedPoint != null && g.GreenPoint != null && g.BluePoint != null;

@@ -14,7 +14,6 @@ namespace LiveCharts
 
         /// <summary>Registers the mapper every chart of T uses.</summary>
         public static void For<T>(object configuration) => Configurations[typeof(T)] = configuration;
-        public static object GetConfiguration<T>() => Configurations.TryGetValue(typeof(T), out var c) ? c : null;
     }
 }
 

@@ -127,6 +127,10 @@ namespace ImageQualityEngine.MVVM
         /// </summary>
         public bool Init()
         {
+            foreach (var old in CollectModels ?? new ObservableCollection<CollectModel>())
+            {
+                Panel(old).ClearReference();
+            }
             var models = new ObservableCollection<CollectModel>();
             var card = CommonConstValue.Instance.ReceiverCardInstance;
             if (card == null)

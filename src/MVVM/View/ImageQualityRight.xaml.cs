@@ -40,6 +40,14 @@ namespace ImageQualityEngine.MVVM
         }
 
         /// <summary>
+        /// 精细灰度开关：开启时下发本模式的精细灰度系数，关闭时还原
+        /// </summary>
+        private void Grayscale_Click(object sender, RoutedEventArgs e)
+        {
+            ViewModel.CroppingGrayGammaTableToFineGrayCoefficient(ViewModel.IsOpenGrayscale);
+        }
+
+        /// <summary>
         /// 打开位效果设置：本模式的采集数据与型号参数，SelectIndex 为该频率在芯片频率表中的序号
         /// </summary>
         private void BitEffectSetting_Click(object sender, RoutedEventArgs e)
