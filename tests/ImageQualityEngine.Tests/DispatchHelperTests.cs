@@ -201,7 +201,7 @@ namespace ImageQualityEngine.Tests
             LightGunCommon.Instance.SwitchHz(100);
             var run = Collect(Create(null, CollectTypeEnum.GrayInfo, CollectTypeEnum.XY), (helper, Count) =>
             {
-                Thread.Sleep(300);
+                Thread.Sleep(500);
                 Assert.True(helper.SetCollectStatus(CollectStatus.Pause));
                 Thread.Sleep(200);
                 int paused = Count();
