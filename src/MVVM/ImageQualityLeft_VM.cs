@@ -237,9 +237,7 @@ namespace ImageQualityEngine.MVVM
             ImageEngineCollectInfo info = null;
             if (card != null)
             {
-                card.ChipListImageQuality.TryGetValue(model, out object value);
-                info = value as ImageEngineCollectInfo ?? new ImageEngineCollectInfo();
-                card.ChipListImageQuality[model] = info;
+                info = CollectInfo(card, model);
             }
             var now = DateTime.Now.ToString();
             switch (collectable.CollectTypeEnum)
@@ -287,6 +285,17 @@ namespace ImageQualityEngine.MVVM
         }
 
         /// <summary>
+        /// 接收卡中该模式的采集数据，没有时新建并存入
+        /// </summary>
+        internal static ImageEngineCollectInfo CollectInfo(ReceiverCard card, CollectModel model)
+        {
+            card.ChipListImageQuality.TryGetValue(model, out object value);
+            var info = value as ImageEngineCollectInfo ?? new ImageEngineCollectInfo();
+            card.ChipListImageQuality[model] = info;
+            return info;
+        }
+
+        /// <summary>
         /// 把各面板的设置写入其模式的 ImageEngineCollectInfo.ImageQualityConfig，供 InitParamsByFile 恢复
         /// </summary>
         public bool SaveData()
@@ -299,8 +308,7 @@ namespace ImageQualityEngine.MVVM
             foreach (var model in CollectModels)
             {
                 var panel = Panel(model);
-                card.ChipListImageQuality.TryGetValue(model, out object value);
-                var info = value as ImageEngineCollectInfo ?? new ImageEngineCollectInfo();
+                var info = CollectInfo(card, model);
                 info.ColorGamutInfo = panel.LedColorGamutInfo ?? info.ColorGamutInfo;
                 info.ImageQualityConfig = new ImageQualityConfig()
                 {
@@ -331,7 +339,6 @@ namespace ImageQualityEngine.MVVM
                     SelectGrayLevelG = panel.SelectGrayLevelG,
                     SelectGrayLevelB = panel.SelectGrayLevelB,
                 };
-                card.ChipListImageQuality[model] = info;
             }
             return true;
         }

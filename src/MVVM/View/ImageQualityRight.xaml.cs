@@ -58,9 +58,7 @@ namespace ImageQualityEngine.MVVM
             {
                 return;
             }
-            card.ChipListImageQuality.TryGetValue(model, out object value);
-            var info = value as ImageEngineCollectInfo ?? new ImageEngineCollectInfo();
-            card.ChipListImageQuality[model] = info;
+            var info = ImageQualityLeft_VM.CollectInfo(card, model);
             info.ModelCommonParam = info.ModelCommonParam ?? new ModelCommonParam();
             var chip = ((List<object>)card.ChipList).OfType<IChipCommon>().FirstOrDefault(x => x.ModeName == model.ModeName);
             var viewModel = new BitEffectSettingVM(ViewModel, info.ModelCommonParam)
