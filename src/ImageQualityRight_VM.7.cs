@@ -301,6 +301,8 @@ namespace ImageQualityEngine.MVVM
                         for (int i = 10; i < ColourGamut_ItemSource.Count; i++)
                         {
                             ColourGamut_ItemSource[i].Key = i;
+                            ((ColorGamut)ColourGamut_ItemSource[i].Value).Name = "Custom" + i;
+                            SetCustomDisplayName(ColourGamut_ItemSource[i]);
                         }
                         SelectColourGamut = ColourGamut_ItemSource.FirstOrDefault(item => item.Value != null);
                     }, false);
@@ -347,6 +349,16 @@ namespace ImageQualityEngine.MVVM
                 ColourGamut_ItemSource.Add(item);
             }
             item.Value = gamut;
+            SetCustomDisplayName(item);
+            SelectColourGamut = item;
+        }
+
+        /// <summary>
+        /// 自定义色域的显示名：名称加覆盖率，如 Custom10(98.76%)
+        /// </summary>
+        private void SetCustomDisplayName(KeyAndValue item)
+        {
+            var gamut = (ColorGamut)item.Value;
             item.DispalyName = gamut.Name;
             if (LedColorGamutInfo != null && LedColorGamutInfo.LEDColorGamnut != null)
             {
@@ -356,7 +368,6 @@ namespace ImageQualityEngine.MVVM
                     item.DispalyName = gamut.Name + "(" + (coverage.Item2 * 100).ToString("N2") + "%)";
                 }
             }
-            SelectColourGamut = item;
         }
 
         private void ManualGridChanged(object sender, PropertyChangedEventArgs e)

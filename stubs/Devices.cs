@@ -41,7 +41,8 @@ namespace SI.ControllerMode.Equipment
         public static SelectedEquipmentManager Instance => Singleton.NormalSingleton<SelectedEquipmentManager>.Instance;
         /// <summary>The stand-in's one receiver card is selected.</summary>
         public List<EquipmentInfo> SelectedEquipmentList { get; set; } = new List<EquipmentInfo> { new EquipmentInfo { Name = "Receiver card 1" } };
-        public EquipmentConnectionMode SelectedEquipmentConnectionMode { get; set; } = EquipmentConnectionMode.Local;
+        /// <summary>The connection that mode switching and bin data serve.</summary>
+        public EquipmentConnectionMode SelectedEquipmentConnectionMode { get; set; } = EquipmentConnectionMode.ROE352_Web_1V3;
         public bool IsUServer { get; set; }
     }
 

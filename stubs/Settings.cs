@@ -15,7 +15,8 @@ namespace Common.Params
         /// <summary>Raised by the host after the user switches language.</summary>
         public static event Action SwitchLanguage;
         public static void RaiseSwitchLanguage() => SwitchLanguage?.Invoke();
-        public bool IsCabinetTool { get; set; }
+        /// <summary>The stand-in program is the cabinet tool, so PAM and low-gray MG can show.</summary>
+        public bool IsCabinetTool { get; set; } = true;
         public bool IsEditing { get; set; }
     }
 
@@ -25,7 +26,7 @@ namespace Common.Params
         public bool IsBrightnessSuperDrive { get; set; }
         public bool IsMultiModeHighBitGamma { get; set; }
         public bool IsSupport18BitV2 { get; set; }
-        public bool IsSupportNew22bit { get; set; }
+        public bool IsSupportNew22bit { get; set; } = true;
     }
 
     public class ImageQualityConstConfigValue
@@ -172,10 +173,11 @@ namespace Nova.DMLayer.Object
         public ConstData ConstData { get; set; } = new ConstData();
         public ReceiverProgram Program { get; set; } = new ReceiverProgram();
 
-        /// <summary>The stand-in card: two display modes, each at 60 Hz and 120 Hz.</summary>
+        /// <summary>The stand-in card: two display modes, each at 60 Hz and 120 Hz; module driver chip type 245.</summary>
         public static ReceiverCard CreateDefault()
         {
             var card = new ReceiverCard();
+            card.ConstData.CabinetConstructionInfo.ModuleDriverChipType = 245;
             foreach (var name in new[] { "Mode1", "Mode2" })
             {
                 card.ChipList.Add(new ChipCommon.Chip

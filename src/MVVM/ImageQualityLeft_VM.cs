@@ -162,6 +162,12 @@ namespace ImageQualityEngine.MVVM
                         other.SynCollectFun(collectFun);
                         other.SynCollectType(collectTypes);
                         other.SynColorTemptureXY(point);
+                        foreach (var item in speedUp.Where(x => x.Item1 == CollectTypeEnum.ColourTemperature))
+                        {
+                            other.IsColourTemperatureSpeedUp = item.Item2;
+                        }
+                        other.BrightnessBefore = brightness.Item1;
+                        other.BrightnessAfter = brightness.Item2;
                     }
                 };
                 panel.SysSelectColourGamut += (sender, e) =>
@@ -245,6 +251,8 @@ namespace ImageQualityEngine.MVVM
                 case CollectTypeEnum.ColorGamut:
                     if (info != null) info.ColorGamutInfo = (LEDColorGamutInfo)result;
                     panel.ReturnResurt(collectable, result, msg);
+                    // ReturnResurt expects this selection: it refreshes coverage and white point and sends nothing
+                    panel.SelectColourGamut = panel.SelectColourGamut ?? panel.ColourGamut_ItemSource?.FirstOrDefault(x => x.Key == 0);
                     panel.ColorGamutAddDate = now;
                     break;
                 case CollectTypeEnum.Brightness:
@@ -310,6 +318,14 @@ namespace ImageQualityEngine.MVVM
                 var panel = Panel(model);
                 var info = CollectInfo(card, model);
                 info.ColorGamutInfo = panel.LedColorGamutInfo ?? info.ColorGamutInfo;
+                if (info.LEDBrightInfo != null)
+                {
+                    info.LEDBrightInfo.BeforeCorrectBrightness = panel.BrightnessBefore;
+                    info.LEDBrightInfo.AfterCorrectBrightness = panel.BrightnessAfter;
+                    info.LEDBrightInfo.PeakBrightness = panel.PeakBrightness;
+                    info.LEDBrightInfo.MaxBrightness = panel.Max_Brightness;
+                    info.LEDBrightInfo.IsBrightnessOverDive = panel.IsBrightnessOverDiveChecked;
+                }
                 info.ImageQualityConfig = new ImageQualityConfig()
                 {
                     CollectFun = panel.GetCollectFunEnum(),
