@@ -545,26 +545,27 @@ namespace ImageQualityEngine.MVVM
                         Lum = colorGamutGrid.Lum
                     };
                 }
-                if (ColorGamutGridSource_Manual != null && ColorGamutGridSource_Manual.Count == 4)
-                {
-                    // A white Lum above the sum of the three primary Lums is flagged yellow. This
-                    // runs before GetWhiteColorPoint below, so it tests the white Lum present on
-                    // entry.
-                    if ((Math.Round(ColorGamutGridSource_Manual[0].Lum + ColorGamutGridSource_Manual[1].Lum + ColorGamutGridSource_Manual[2].Lum, 4) >= ColorGamutGridSource_Manual[3].Lum))
-                    {
-                        ColorGamutGridSource_Manual[3].LumForeColor = Brushes.Black;
-                    }
-                    else ColorGamutGridSource_Manual[3].LumForeColor = yellowBrush;
-                }
                 // Editing the white row does not trigger a recompute; only a change to a primary
                 // rewrites row 3.
                 if (colorGamutGrid.ColorName == LangStrResource.ModeBase.GetLangStrEx("红", "img_Red") || colorGamutGrid.ColorName == LangStrResource.ModeBase.GetLangStrEx("绿", "img_Green") || colorGamutGrid.ColorName == LangStrResource.ModeBase.GetLangStrEx("蓝", "img_Blue"))
                 {
                     GetWhiteColorPoint();
                 }
+                if (ColorGamutGridSource_Manual != null && ColorGamutGridSource_Manual.Count == 4)
+                {
+                    // A white Lum above the sum of the three primary Lums is flagged yellow. This
+                    // runs after GetWhiteColorPoint above, so it tests the white Lum as it now
+                    // stands.
+                    if ((Math.Round(ColorGamutGridSource_Manual[0].Lum + ColorGamutGridSource_Manual[1].Lum + ColorGamutGridSource_Manual[2].Lum, 4) >= ColorGamutGridSource_Manual[3].Lum))
+                    {
+                        ColorGamutGridSource_Manual[3].LumForeColor = Brushes.Black;
+                    }
+                    else ColorGamutGridSource_Manual[3].LumForeColor = yellowBrush;
+                }
             }
             catch (Exception es)
             {
+                LogHelper.WriteLog("ImageQualityRight_VM.ManualLEDColorGamutReturn", es);
             }
         }
 

@@ -70,6 +70,14 @@ namespace ImageQualityEngine.MVVM
                             // exists; it takes the measured one.
                             value.Value = LedColorGamutInfo.LEDColorGamnut;
                         }
+                        //从配置文件中加载
+                        if (value.Value != null && value.Value.GetType() != typeof(ColorGamut))
+                        {
+                            // Items loaded from the configuration may hold an untyped JSON object.
+                            // It is re-parsed once and stored back, so later selections see a
+                            // ColorGamut.
+                            value.Value = JsonHelper.FromJson<ColorGamut>(value.Value.ToString());
+                        }
                         if (value.Value != null && LedColorGamutInfo != null)
                         {
                             if (LedColorGamutInfo.LEDColorGamnut != null && string.IsNullOrEmpty(LedColorGamutInfo.LEDColorGamnut.Name))
@@ -175,7 +183,7 @@ namespace ImageQualityEngine.MVVM
                                         // only, so the write below is a read-modify-write of that
                                         // one block.
                                         var rt= ImageQualityCommon.Instance.ImageQualityCommand.ReadScanSoftWareSpace(SelectedEquipmentManager.Instance.SelectedEquipmentList[0]);
-                                        if (rt.Item1)
+                                        if (rt != null && rt.Item1)
                                         {
                                             //目标色温写入软件空间
                                             var bytes = rt.Item2;
@@ -183,6 +191,11 @@ namespace ImageQualityEngine.MVVM
                                             if (tem != null && tem.Item1 >= 0)
                                             {
                                                 ColorTemptureValue = (int)tem.Item2;
+                                            }
+                                            else
+                                            {
+                                                // Without a valid temperature nothing is written.
+                                                return;
                                             }
                                             // The temperature goes into bytes 448 and 449, low
                                             // byte first. The rest of the block read above is
@@ -241,14 +254,6 @@ namespace ImageQualityEngine.MVVM
                         }
 
 
-                        //从配置文件中加载
-                        if (value.Value != null && value.Value.GetType() != typeof(ColorGamut))
-                        {
-                            // Items loaded from the configuration may hold an untyped JSON object.
-                            // It is re-parsed once and stored back, so later selections see a
-                            // ColorGamut.
-                            value.Value = JsonHelper.FromJson<ColorGamut>(value.Value.ToString());
-                        }
                         ColorGamut colorGamut = (ColorGamut)value.Value;
                         if (colorGamut != null)
                         {
@@ -394,7 +399,7 @@ namespace ImageQualityEngine.MVVM
                         if (msg != "采集" && msg != "手动")
                         {
                             //编辑配置文件为空初始化
-                            if ((result as ImageEngineCollectInfo).ImageQualityConfig.ColourGamut_ItemSource == null)
+                            if ((result as ImageEngineCollectInfo).ImageQualityConfig != null && (result as ImageEngineCollectInfo).ImageQualityConfig.ColourGamut_ItemSource == null)
                             {
                                 // A configuration without a list gets the default list, and the
                                 // configuration is given that list as well.
@@ -429,6 +434,9 @@ namespace ImageQualityEngine.MVVM
                             // items in place.
                             if (item.Key > 0)
                             {
+                                // A configuration's value may be an untyped JSON object; it is re-parsed first.
+                                if (item.Value != null && item.Value.GetType() != typeof(ColorGamut))
+                                    item.Value = JsonHelper.FromJson<ColorGamut>(item.Value.ToString());
                                 System.Console.WriteLine($"item.key {item.Key} item.Value {item.Value} lEDColorGamutInfo.LEDColorGamnut {lEDColorGamutInfo.LEDColorGamnut}");
                                 var colorgamutInfo = ColorManagerCoefConvert.GetICCgamutCoverge(new LEDColorGamutInfo()
                                 {

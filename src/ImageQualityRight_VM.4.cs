@@ -94,14 +94,14 @@ namespace ImageQualityEngine.MVVM
                       SendScanBoardParameters.Instance.Accessor.SendData(new PackageRequestV3() { ScanboardAddr = 0x02000484, DataThree = new byte[] { (byte)mgAlgorithm.IPParams.InCfgLCCBitShiftStep1 } });
                       SendScanBoardParameters.Instance.Accessor.SendData(new PackageRequestV3() { ScanboardAddr = 0x02000485, DataThree = new byte[] { (byte)mgAlgorithm.IPParams.InCfgForcePWMEn } });
                       SendScanBoardParameters.Instance.Accessor.SendData(new PackageRequestV3() { ScanboardAddr = 0x02000486, DataThree = new byte[] { (byte)(mgAlgorithm.IPParams.InCfgForcePWMR & 0xff) } });
-                      SendScanBoardParameters.Instance.Accessor.SendData(new PackageRequestV3() { ScanboardAddr = 0x02000487, DataThree = new byte[] { (byte)(mgAlgorithm.IPParams.InCfgForcePWMR & 0xff) } });
-                      SendScanBoardParameters.Instance.Accessor.SendData(new PackageRequestV3() { ScanboardAddr = 0x02000488, DataThree = new byte[] { (byte)(mgAlgorithm.IPParams.InCfgForcePWMR & 0x3) } });
+                      SendScanBoardParameters.Instance.Accessor.SendData(new PackageRequestV3() { ScanboardAddr = 0x02000487, DataThree = new byte[] { (byte)((mgAlgorithm.IPParams.InCfgForcePWMR & 0xff00) >> 8) } });
+                      SendScanBoardParameters.Instance.Accessor.SendData(new PackageRequestV3() { ScanboardAddr = 0x02000488, DataThree = new byte[] { (byte)((mgAlgorithm.IPParams.InCfgForcePWMR & 0x30000) >> 16) } });
                       SendScanBoardParameters.Instance.Accessor.SendData(new PackageRequestV3() { ScanboardAddr = 0x02000489, DataThree = new byte[] { (byte)(mgAlgorithm.IPParams.InCfgForcePWMG & 0xff) } });
-                      SendScanBoardParameters.Instance.Accessor.SendData(new PackageRequestV3() { ScanboardAddr = 0x0200048a, DataThree = new byte[] { (byte)(mgAlgorithm.IPParams.InCfgForcePWMG & 0xff) } });
-                      SendScanBoardParameters.Instance.Accessor.SendData(new PackageRequestV3() { ScanboardAddr = 0x0200048b, DataThree = new byte[] { (byte)(mgAlgorithm.IPParams.InCfgForcePWMG & 0x3) } });
+                      SendScanBoardParameters.Instance.Accessor.SendData(new PackageRequestV3() { ScanboardAddr = 0x0200048a, DataThree = new byte[] { (byte)((mgAlgorithm.IPParams.InCfgForcePWMG & 0xff00) >> 8) } });
+                      SendScanBoardParameters.Instance.Accessor.SendData(new PackageRequestV3() { ScanboardAddr = 0x0200048b, DataThree = new byte[] { (byte)((mgAlgorithm.IPParams.InCfgForcePWMG & 0x30000) >> 16) } });
                       SendScanBoardParameters.Instance.Accessor.SendData(new PackageRequestV3() { ScanboardAddr = 0x0200048c, DataThree = new byte[] { (byte)(mgAlgorithm.IPParams.InCfgForcePWMB & 0xff) } });
-                      SendScanBoardParameters.Instance.Accessor.SendData(new PackageRequestV3() { ScanboardAddr = 0x0200048d, DataThree = new byte[] { (byte)(mgAlgorithm.IPParams.InCfgForcePWMB & 0xff) } });
-                      SendScanBoardParameters.Instance.Accessor.SendData(new PackageRequestV3() { ScanboardAddr = 0x0200048e, DataThree = new byte[] { (byte)(mgAlgorithm.IPParams.InCfgForcePWMB & 0x3) } });
+                      SendScanBoardParameters.Instance.Accessor.SendData(new PackageRequestV3() { ScanboardAddr = 0x0200048d, DataThree = new byte[] { (byte)((mgAlgorithm.IPParams.InCfgForcePWMB & 0xff00) >> 8) } });
+                      SendScanBoardParameters.Instance.Accessor.SendData(new PackageRequestV3() { ScanboardAddr = 0x0200048e, DataThree = new byte[] { (byte)((mgAlgorithm.IPParams.InCfgForcePWMB & 0x30000) >> 16) } });
                       // Gains and default currents are written as the configured value minus one.
                       // A configured 1 becomes register value 0.
                       SendScanBoardParameters.Instance.Accessor.SendData(new PackageRequestV3() { ScanboardAddr = 0x020001EF, DataThree = new byte[] { (byte)(mgAlgorithm.IPParams.InCfgCurrentManuGainR - 1) } });
@@ -258,10 +258,10 @@ namespace ImageQualityEngine.MVVM
                 // method 0 and gray detect 2, whatever the card reports.
                 int displayBitDepth = ConstFunctionList.Instance.IsSupportNew22bit ? SelectBitDepth : 18;
 
-                int bitCompMethod = !ConstFunctionList.Instance.IsSupportNew22bit ? 0 : (int)softWareS.Item2?.ElementAtOrDefault(466);
-                // The null-coalescing falls back to 2 only when the byte array itself is null. A
-                // short array yields 0 instead.
-                int xbitGrayDetect = !ConstFunctionList.Instance.IsSupportNew22bit ? 2 : softWareS.Item2?.ElementAtOrDefault(465) ?? 2;
+                int bitCompMethod = !ConstFunctionList.Instance.IsSupportNew22bit ? 0 : softWareS?.Item2?.ElementAtOrDefault(466) ?? 0;
+                // The null-coalescing falls back to 0 and 2 only when the read or its byte array
+                // is null. A short array yields 0 instead.
+                int xbitGrayDetect = !ConstFunctionList.Instance.IsSupportNew22bit ? 2 : softWareS?.Item2?.ElementAtOrDefault(465) ?? 2;
 
                 if (ConstValue.Instance.IsCabinetTool)
                 {

@@ -375,8 +375,8 @@ namespace ImageQualityEngine.MVVM
                 var r = ImageQualityCommon.Instance.ImageQualityCommand;
                 // Without new 22-bit support, or when byte 465/466 is missing, the defaults 2 and
                 // 0 are used.
-                int lowGraySet = !ConstFunctionList.Instance.IsSupportNew22bit ? 2 : (scanRes.Item2?.ElementAtOrDefault(465) ?? 2);
-                int gammaComp = !ConstFunctionList.Instance.IsSupportNew22bit ? 0 : (scanRes.Item2?.ElementAtOrDefault(466) ?? 0);
+                int lowGraySet = !ConstFunctionList.Instance.IsSupportNew22bit ? 2 : (scanRes?.Item2?.ElementAtOrDefault(465) ?? 2);
+                int gammaComp = !ConstFunctionList.Instance.IsSupportNew22bit ? 0 : (scanRes?.Item2?.ElementAtOrDefault(466) ?? 0);
                 r.SendDataToScanSoftWareSpace(new byte[] { (byte)lowGraySet, (byte)gammaComp }, null, false, "060003d1");
                 // Two zero bytes go to the same address used at the end of the method, so
                 // switching off clears both the airspace and phase flags.
@@ -466,8 +466,8 @@ namespace ImageQualityEngine.MVVM
                 isCheckAirspace = capabilityData[1219] == 85;
                 phaseJitter = capabilityData[1220] == 85;
                 NewGammaParam.data_path_bit_depth = SelectBitDepth;
-                NewGammaParam.gamma_comp = !ConstFunctionList.Instance.IsSupportNew22bit ? 0 : (scanRes.Item2?.ElementAtOrDefault(466) ?? 0);
-                NewGammaParam.lowgray_set = !ConstFunctionList.Instance.IsSupportNew22bit ? 2 : (scanRes.Item2?.ElementAtOrDefault(465) ?? 2);
+                NewGammaParam.gamma_comp = !ConstFunctionList.Instance.IsSupportNew22bit ? 0 : (scanRes?.Item2?.ElementAtOrDefault(466) ?? 0);
+                NewGammaParam.lowgray_set = !ConstFunctionList.Instance.IsSupportNew22bit ? 2 : (scanRes?.Item2?.ElementAtOrDefault(465) ?? 2);
             }
 
             //下发精细灰度系数

@@ -380,10 +380,11 @@ namespace ImageQualityEngine.MVVM
                         }
                         else temp.IsComplete = false;
                     }
-                    // The new key is added before the old one is removed. After this, the lookup
-                    // below finds the data under the passed-in model.
-                    CommonConstValue.Instance.ReceiverCardInstance.ChipListImageQuality[temp] = temp1.Value;
+                    // The old key is removed before the new one is added, so the data stays when
+                    // both are the same model. After this, the lookup below finds the data under
+                    // the passed-in model.
                     CommonConstValue.Instance.ReceiverCardInstance.ChipListImageQuality.Remove(temp1.Key);
+                    CommonConstValue.Instance.ReceiverCardInstance.ChipListImageQuality[temp] = temp1.Value;
                 }
                 var valueData = CommonConstValue.Instance.ReceiverCardInstance.ChipListImageQuality.FirstOrDefault(x =>(CollectModel)x.Key!=null&& ((CollectModel)x.Key).ModeName == temp.ModeName && ((CollectModel)x.Key).CollectHz == temp.CollectHz).Value;
                 if (valueData != null)

@@ -123,10 +123,11 @@ namespace ImageQualityEngine.MVVM
             {
                 LightStatusText = "正在连接，请稍后...".GetLangStrEx("img_ConnectingWait");
                 selectlightGun = value;
+                var dispatcher = Dispatcher.CurrentDispatcher;
                 Task.Run(() =>
                 {
                     var res = LightGunCommon.Instance.CreateLightGun((LightGunEnum)value.Value, LightGunStatus);
-                    Dispatcher.CurrentDispatcher.Invoke(() =>
+                    dispatcher.Invoke(() =>
                     {
                         Connect = res;
                         if (Connect)
@@ -531,6 +532,8 @@ namespace ImageQualityEngine.MVVM
                         catch (Exception ex)
                         {
                             LogHelper.WriteLog("ImageQualityTop_VM.ExportImageQulityFiles", ex);
+                            Splasher.Close();
+                            NovaMessageBox.ShowError(ex.Message);
                         }
                     });
                 }
@@ -651,9 +654,9 @@ namespace ImageQualityEngine.MVVM
             var receiverCard = CommonConstValue.Instance.ReceiverCardInstance;
             for (int i = 0; i < receiverCard.ChipList.Count; i++)
             {
-                iChip = receiverCard.ChipList[i];
                 if (i == receiverCard.SelectChipModelIndex)
                 {
+                    iChip = receiverCard.ChipList[i];
                     iChip.InitParam(TransferState.Save);
                 }
             }
@@ -699,6 +702,7 @@ namespace ImageQualityEngine.MVVM
             {
                 if (disposing)
                 {
+                    ConstValue.SwitchLanguage -= UpdateSwitchLanguage;
                 }
 
                 disposedValue = true;
