@@ -655,7 +655,7 @@ namespace ImageQualityEngine.MVVM
             // Replaces any earlier collected info for this model with an empty record.
             Nova.DMLayer.Object.CommonConstValue.Instance.ReceiverCardInstance.ChipListImageQuality[temp] = new Common.ImageQuality.CommonData.ImageEngineCollectInfo();
 
-            ColourGamut_ItemSource = InitGolorGamutItemSource();
+            ColourGamut_ItemSource = InitColorGamutItemSource();
             if (extendItemSource != null && ColourGamut_ItemSource.Count < extendItemSource.Count)
             {
                 // The built-in list holds exactly ten entries (keys 0–9), so extendItemSource is
@@ -745,7 +745,7 @@ namespace ImageQualityEngine.MVVM
         /// 初始化色域列表数据
         /// </summary>
         /// <returns></returns>
-        protected ObservableCollection<KeyAndValue> InitGolorGamutItemSource()
+        protected ObservableCollection<KeyAndValue> InitColorGamutItemSource()
         {
             // Key 0 must stay with no Value. InitParams appends extra items from index 10 on, so
             // adding or removing a built-in entry shifts that boundary. Only in the Rec.709 entry

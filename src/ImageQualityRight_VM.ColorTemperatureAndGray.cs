@@ -162,7 +162,7 @@ namespace ImageQualityEngine.MVVM
         /// </summary>
         public bool ClearParams()
         {
-            ColourGamut_ItemSource = InitGolorGamutItemSource();
+            ColourGamut_ItemSource = InitColorGamutItemSource();
             // After a reset, the item with key 0 is selected and the temperature goes back to
             // 6500.
             SelectColourGamut = ColourGamut_ItemSource.FirstOrDefault(x => x.Key == 0);

@@ -393,7 +393,7 @@ namespace ImageQualityEngine.MVVM
 
                         if (ColourGamut_ItemSource == null || ColourGamut_ItemSource.Count <= 0)
                         {
-                            ColourGamut_ItemSource = InitGolorGamutItemSource();
+                            ColourGamut_ItemSource = InitColorGamutItemSource();
                         }
 
                         if (msg != "采集" && msg != "手动")
@@ -403,7 +403,7 @@ namespace ImageQualityEngine.MVVM
                             {
                                 // A configuration without a list gets the default list, and the
                                 // configuration is given that list as well.
-                                ColourGamut_ItemSource = InitGolorGamutItemSource();
+                                ColourGamut_ItemSource = InitColorGamutItemSource();
                                 (result as ImageEngineCollectInfo).ImageQualityConfig.ColourGamut_ItemSource = ColourGamut_ItemSource;
                             }
                             if ((result as ImageEngineCollectInfo).ImageQualityConfig != null && (result as ImageEngineCollectInfo).ImageQualityConfig.ColourGamut_ItemSource != null)
@@ -420,7 +420,7 @@ namespace ImageQualityEngine.MVVM
                                 }
                                 else
                                 {
-                                    ColourGamut_ItemSource = InitGolorGamutItemSource();
+                                    ColourGamut_ItemSource = InitColorGamutItemSource();
                                 }
                             }
                         }
@@ -1081,15 +1081,15 @@ namespace ImageQualityEngine.MVVM
             }, false, SelectedEquipmentManager.Instance.SelectedEquipmentList[0], 30000);
             // Only bit 1 (0x02) changes; the other bits are kept from the read. A read of 0x11
             // gives 0x13 to enable and 0x11 to disable.
-            byte SSRDu = (byte)(result.Data[0] | 0x02);
-            byte slrDu = (byte)(result.Data[0] & 253);
+            byte pamOnValue = (byte)(result.Data[0] | 0x02);
+            byte pamOffValue = (byte)(result.Data[0] & 253);
             // Enabling sends the IP parameters before the registers. Disabling writes zero to the
             // first two registers.
             if (isEnable)
                 SendIPParams();
-            byte[] DataFshby = isEnable ? new byte[] { 0xE0 } : new byte[1];
-            byte[] DataXsfs = isEnable ? new byte[] { 0x05 } : new byte[1];
-            byte[] DataSRDu = isEnable ? new byte[] { SSRDu } : new byte[] { slrDu };
+            byte[] data0200017C = isEnable ? new byte[] { 0xE0 } : new byte[1];
+            byte[] data020001EC = isEnable ? new byte[] { 0x05 } : new byte[1];
+            byte[] pamSwitchData = isEnable ? new byte[] { pamOnValue } : new byte[] { pamOffValue };
             var curConnType = SelectedEquipmentManager.Instance.SelectedEquipmentConnectionMode;
             // Only ValbeRix and Local write the registers; other modes perform only the read above.
             // The register read earlier is written last, after the other two.
@@ -1102,17 +1102,17 @@ namespace ImageQualityEngine.MVVM
                     ScanBoardAccessor.SendScanBoardParameters.Instance.Accessor.SendData(new ThirdGenProtocolLib.PackageRequestV3()
                     {
                         ScanboardAddr = 0x0200017C,
-                        DataThree = DataFshby
+                        DataThree = data0200017C
                     }, true, null, true, 30000);
                     ScanBoardAccessor.SendScanBoardParameters.Instance.Accessor.SendData(new ThirdGenProtocolLib.PackageRequestV3()
                     {
                         ScanboardAddr = 0x020001EC,
-                        DataThree = DataXsfs
+                        DataThree = data020001EC
                     }, true, null, true, 30000);
                     ScanBoardAccessor.SendScanBoardParameters.Instance.Accessor.SendData(new ThirdGenProtocolLib.PackageRequestV3()
                     {
                         ScanboardAddr = 0x1B000004,
-                        DataThree = DataSRDu
+                        DataThree = pamSwitchData
                     }, true, null, true, 30000);
                     break;
                 case EquipmentConnectionMode.LorviVia:

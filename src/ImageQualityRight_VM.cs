@@ -287,7 +287,7 @@ namespace ImageQualityEngine.MVVM
         /// </summary>
         private void InitColorGamutGridSource_Manual()
         {
-            var reaConstant = new List<ColorGamutGrid>();
+            var rebuilt = new List<ColorGamutGrid>();
 
             if (ColorGamutGridSource_Manual != null)
             {
@@ -312,10 +312,10 @@ namespace ImageQualityEngine.MVVM
                         default:
                             break;
                     }
-                    reaConstant.Add(item);
+                    rebuilt.Add(item);
                 }
                 ColorGamutGridSource_Manual.Clear();
-                ColorGamutGridSource_Manual = reaConstant;
+                ColorGamutGridSource_Manual = rebuilt;
             }
 
         }
@@ -340,20 +340,20 @@ namespace ImageQualityEngine.MVVM
                 {
                     // The parsed pairs are collected in a separate dictionary first. Clearing and
                     // refilling ChipListImageQuality while enumerating it would throw.
-                    var reaConstant = new Dictionary<CollectModel, ImageEngineCollectInfo>();
+                    var rebuilt = new Dictionary<CollectModel, ImageEngineCollectInfo>();
 
                     foreach (var item in CommonConstValue.Instance.ReceiverCardInstance.ChipListImageQuality)
                     {
                         var tempModel = JsonHelper.FromJson<CollectModel>(item.Key.ToString());
                         if (tempModel != null)
                         {
-                            reaConstant[tempModel] = JsonHelper.FromJson<ImageEngineCollectInfo>(item.Value.ToString());
+                            rebuilt[tempModel] = JsonHelper.FromJson<ImageEngineCollectInfo>(item.Value.ToString());
                         }
                     }
 
                     CommonConstValue.Instance.ReceiverCardInstance.ChipListImageQuality?.Clear();
 
-                    foreach (var item in reaConstant)
+                    foreach (var item in rebuilt)
                     {
                         CommonConstValue.Instance.ReceiverCardInstance.ChipListImageQuality[item.Key] = item.Value;
                     }
@@ -363,16 +363,16 @@ namespace ImageQualityEngine.MVVM
                 // is re-keyed under the passed-in model, so the stored key carries this caller's
                 // model from now on. A missing match yields a default pair with a null Key, which
                 // is why the check below tests Key.
-                var temp1 = CommonConstValue.Instance.ReceiverCardInstance.ChipListImageQuality.FirstOrDefault(x =>((CollectModel)x.Key).ModeName== temp.ModeName&&((CollectModel)x.Key).CollectHz==temp.CollectHz);
-                if (temp1.Key != null)
+                var savedEntry = CommonConstValue.Instance.ReceiverCardInstance.ChipListImageQuality.FirstOrDefault(x =>((CollectModel)x.Key).ModeName== temp.ModeName&&((CollectModel)x.Key).CollectHz==temp.CollectHz);
+                if (savedEntry.Key != null)
                 {
                     // The completion flag is taken from the stored key. A true flag only survives
                     // if blue fine-grey coefficients exist and the measured red point is present.
                     // Otherwise it is downgraded to false.
-                    temp.IsComplete = ((CollectModel)temp1.Key).IsComplete;
+                    temp.IsComplete = ((CollectModel)savedEntry.Key).IsComplete;
                     if (temp.isComplete!=null&& temp.isComplete == true)
                     {
-                        ImageEngineCollectInfo tmp = temp1.Value as ImageEngineCollectInfo;
+                        ImageEngineCollectInfo tmp = savedEntry.Value as ImageEngineCollectInfo;
                         if (tmp.FineGrayInfo != null && tmp.FineGrayInfo.BGrayCoeffs != null && tmp.FineGrayInfo.BGrayCoeffs.Count() > 0
                             && tmp.ColorGamutInfo != null && tmp.ColorGamutInfo.LEDColorGamnut != null && tmp.ColorGamutInfo.LEDColorGamnut.RedPoint!=null)
                         {
@@ -383,8 +383,8 @@ namespace ImageQualityEngine.MVVM
                     // The old key is removed before the new one is added, so the data stays when
                     // both are the same model. After this, the lookup below finds the data under
                     // the passed-in model.
-                    CommonConstValue.Instance.ReceiverCardInstance.ChipListImageQuality.Remove(temp1.Key);
-                    CommonConstValue.Instance.ReceiverCardInstance.ChipListImageQuality[temp] = temp1.Value;
+                    CommonConstValue.Instance.ReceiverCardInstance.ChipListImageQuality.Remove(savedEntry.Key);
+                    CommonConstValue.Instance.ReceiverCardInstance.ChipListImageQuality[temp] = savedEntry.Value;
                 }
                 var valueData = CommonConstValue.Instance.ReceiverCardInstance.ChipListImageQuality.FirstOrDefault(x =>(CollectModel)x.Key!=null&& ((CollectModel)x.Key).ModeName == temp.ModeName && ((CollectModel)x.Key).CollectHz == temp.CollectHz).Value;
                 if (valueData != null)
@@ -461,7 +461,7 @@ namespace ImageQualityEngine.MVVM
                 // discarded and rebuilt from the defaults.
                 if (ColourGamut_ItemSource != null && ColourGamut_ItemSource.Count > 2 && ColourGamut_ItemSource[1].Value == null)
                 {
-                    ColourGamut_ItemSource = InitGolorGamutItemSource();
+                    ColourGamut_ItemSource = InitColorGamutItemSource();
                 }
                 if (ColourGamut_ItemSource != null)
                 {
@@ -546,7 +546,7 @@ namespace ImageQualityEngine.MVVM
             {
                 // With no saved config, the default gamut list is used, the first gamut is
                 // selected and Auto mode is set.
-                ColourGamut_ItemSource = InitGolorGamutItemSource();
+                ColourGamut_ItemSource = InitColorGamutItemSource();
               
                 if (ColourGamut_ItemSource != null)
                 {
@@ -573,7 +573,7 @@ namespace ImageQualityEngine.MVVM
                 // Ensures there is a list to label when the config had none.
                 if (ColourGamut_ItemSource == null || ColourGamut_ItemSource.Count <= 0)
                 {
-                    ColourGamut_ItemSource = InitGolorGamutItemSource();
+                    ColourGamut_ItemSource = InitColorGamutItemSource();
                 }
                 foreach (var item in ColourGamut_ItemSource)
                 {

@@ -29,7 +29,7 @@ namespace ImageQualityEngine.MVVM
             PhaseChartValues?.Clear();
             PhaseChartValuesBlue?.Clear();
             PhaseChartValuesGreen?.Clear();
-            ColourGamut_ItemSource = InitGolorGamutItemSource();
+            ColourGamut_ItemSource = InitColorGamutItemSource();
             // The gamut entry with key 0 is the default. It is null if the list has no such key.
             SelectColourGamut = ColourGamut_ItemSource.FirstOrDefault(x => x.Key == 0);
             BrightnessBur = false;

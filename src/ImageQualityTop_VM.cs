@@ -158,9 +158,9 @@ namespace ImageQualityEngine.MVVM
                         }
 
                         LightStatusText = "正在断开，请稍后...".GetLangStrEx("img_DisConnectingWait");
-                        bool aa = LightGunCommon.Instance.CloseightGun((LightGunEnum)SelectlightGun.Value, LightGunStatus);
+                        bool closed = LightGunCommon.Instance.CloseightGun((LightGunEnum)SelectlightGun.Value, LightGunStatus);
 
-                        if (aa)
+                        if (closed)
                         {
                             LightStatusText = "未连接".GetLangStrEx("img_DisConnect2");
                             Connect = false;
@@ -416,9 +416,9 @@ namespace ImageQualityEngine.MVVM
                             var tempDict = new Dictionary<string, byte[]>();
                             foreach (var item in tempCollects)
                             {
-                                foreach (var item1 in item.Value)
+                                foreach (var collectModel in item.Value)
                                 {
-                                    var tempData = CommonConstValue.Instance.ReceiverCardInstance.ChipListImageQuality[item1];
+                                    var tempData = CommonConstValue.Instance.ReceiverCardInstance.ChipListImageQuality[collectModel];
                                     if (tempData != null && tempData is ImageEngineCollectInfo)
                                     {
                                         var temp = tempData as ImageEngineCollectInfo;
@@ -435,10 +435,10 @@ namespace ImageQualityEngine.MVVM
                                             if (temp.ImageQualityConfig == null)
                                                 temp.ImageQualityConfig = new ImageQualityConfig();
                                             
-                                            temp.ImageQualityConfig.ColourGamut_ItemSource = ((ImageQualityRight_VM)item1.UserControl.DataContext).ColourGamut_ItemSource;
+                                            temp.ImageQualityConfig.ColourGamut_ItemSource = ((ImageQualityRight_VM)collectModel.UserControl.DataContext).ColourGamut_ItemSource;
                                             var itemsource = temp.ImageQualityConfig.ColourGamut_ItemSource;
                                             StringBuilder sb = new StringBuilder("<ColorGamutInfo>\r\n");
-                                            var json1 = JsonHelper.ToJson(temp.ColorGamutInfo);
+                                            var colorGamutJson = JsonHelper.ToJson(temp.ColorGamutInfo);
                                             foreach (var p in itemsource)
                                             
                                             {
@@ -489,7 +489,7 @@ namespace ImageQualityEngine.MVVM
                                             }
 
                                             sb.Append("</ColorGamutInfo>");
-                                            listDict.Add("niccpath.nicc", Encoding.UTF8.GetBytes(json1));
+                                            listDict.Add("niccpath.nicc", Encoding.UTF8.GetBytes(colorGamutJson));
                                             listDict.Add("colorgamut2.cfg", Encoding.UTF8.GetBytes(sb.ToString()));
 
                                         }
@@ -497,8 +497,8 @@ namespace ImageQualityEngine.MVVM
                                         //高灰数据为空时不保存
                                         if (temp.FineGrayInfo != null && temp.FineGrayInfo.Magnitudes != null && temp.FineGrayInfo.Magnitudes.Count() > 0)
                                         {
-                                            var json2 = JsonHelper.ToJson(temp.FineGrayInfo, true);
-                                            listDict.Add("graypath.gray", Encoding.UTF8.GetBytes(json2));
+                                            var fineGrayJson = JsonHelper.ToJson(temp.FineGrayInfo, true);
+                                            listDict.Add("graypath.gray", Encoding.UTF8.GetBytes(fineGrayJson));
                                         }
 
                                         if (temp.LEDBrightInfo != null)
@@ -519,13 +519,13 @@ namespace ImageQualityEngine.MVVM
                                         }
 
                                         var bytes = ZipUtils.CompressionData(listDict);
-                                        tempDict.Add($@"{item.Key}\{item1.CollectHz}.vglcx", bytes);
+                                        tempDict.Add($@"{item.Key}\{collectModel.CollectHz}.vglcx", bytes);
                                     }
                                 }
                             }
 
-                            var bytes2 = ZipUtils.CompressionData(tempDict);
-                            FileHelper.WriteFileFromBytes(filepath, bytes2);
+                            var fileBytes = ZipUtils.CompressionData(tempDict);
+                            FileHelper.WriteFileFromBytes(filepath, fileBytes);
                             Splasher.Close();
                             NovaMessageBox.Show("导出完成。".GetLangStrEx("exportexcel_finish"), NovaMessageBoxImage.Information);
                         }
@@ -669,24 +669,24 @@ namespace ImageQualityEngine.MVVM
         /// <returns></returns>
         private byte[] GetBinModeByReceiverCard(ReceiverCard card, EquipmentConnectionMode mode = EquipmentConnectionMode.ROE352_Web_1V3)
         {
-            byte[] list = null;
+            byte[] binData = null;
             BinOperate operate = new BinOperate();
             switch (mode)
             {
                 case EquipmentConnectionMode.ROE352_485E_1V4:
                 case EquipmentConnectionMode.ROE352_485_1V3:
                     {
-                        list = operate.GetV4TlvBinData(true);
+                        binData = operate.GetV4TlvBinData(true);
                     }
                     break;
                 case EquipmentConnectionMode.ROE352_Web_1V3:
                     {
-                        list = operate.GetV3BinData(true);
+                        binData = operate.GetV3BinData(true);
                     }
                     break;
             }
 
-            return list;
+            return binData;
         }
 
         #endregion
