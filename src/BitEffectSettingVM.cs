@@ -133,7 +133,7 @@ namespace ImageQualityEngine.MVVM
                                 // The top bit of byte 473 chooses the table source: a clear bit
                                 // means a module gamma table and a set bit does not. The low seven
                                 // bits hold the table ID.
-                                bool isModuleGamma = ((CapAry[473] & 0x80) == 0x80 ? 0 : 1) != 0;
+                                bool isModuleGamma = (CapAry[473] & 0x80) != 0x80;
                                 //灰度表ID
                                 byte gammaIndex = (byte)(CapAry[473] & 0x7f);
                                 //灰度表GRAY部分
@@ -245,7 +245,7 @@ Convert.ToUInt32(string.Format("370{0}2000", SelectIndex), 16)) != 0) return;
                                    Accessor.SendData(new PackageRequestV3
                                    {
                                        ScanboardAddr = 0x020001D8,
-                                       DataThree = new byte[] { (byte)depth },
+                                       DataThree = new byte[] { depth },
 
                                    });
 
@@ -253,7 +253,7 @@ Convert.ToUInt32(string.Format("370{0}2000", SelectIndex), 16)) != 0) return;
                                      Accessor.SendData(new PackageRequestV3
                                      {
                                          ScanboardAddr = Convert.ToUInt32(String.Format("370{0}2011", SelectIndex), 16),
-                                         DataThree = new byte[] { (byte)depth }
+                                         DataThree = new byte[] { depth }
                                      });
 
 

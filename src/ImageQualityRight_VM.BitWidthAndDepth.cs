@@ -36,7 +36,7 @@ namespace ImageQualityEngine.MVVM
                 }
                 // The handler is attached to the static ConstValue.SwitchLanguage event, which
                 // holds a reference to this instance until it is removed here.
-                Common.Params.ConstValue.SwitchLanguage -= new Action(UpdateSwitchLanguage);
+                Common.Params.ConstValue.SwitchLanguage -= UpdateSwitchLanguage;
                 disposedValue = true;
             }
         }

@@ -218,7 +218,7 @@ namespace ImageQualityEngine.MVVM
                         }
 
                         //1.先读取规格参数备用     
-                        Tuple<bool, byte[]> result = ImageQualityCommon.Instance.ImageQualityCommand.ReadScanBoardCapabilityParamData(SelectedEquipmentManager.Instance.SelectedEquipmentList[0], 512) as Tuple<bool, byte[]>;
+                        Tuple<bool, byte[]> result = ImageQualityCommon.Instance.ImageQualityCommand.ReadScanBoardCapabilityParamData(SelectedEquipmentManager.Instance.SelectedEquipmentList[0], 512);
                         if (result == null || !result.Item1)
                         {
                             return;                                
@@ -304,7 +304,7 @@ namespace ImageQualityEngine.MVVM
 
                                 var gammaInfo = new Nova.DMLayer.Object.DisplayParam.GammaInfo()
                                 {
-                                    Value = (float)_gammaV,
+                                    Value = _gammaV,
                                     GammaTable = _fullGrayTable
                                 };
                                 //更新Gamma表
@@ -372,12 +372,11 @@ namespace ImageQualityEngine.MVVM
 
             if (!coeficentSwitch || !ConstFunctionList.Instance.IsSupportNew22bit)
             {
-                var r = ImageQualityCommon.Instance.ImageQualityCommand;
                 // Without new 22-bit support, or when byte 465/466 is missing, the defaults 2 and
                 // 0 are used.
                 int lowGraySet = !ConstFunctionList.Instance.IsSupportNew22bit ? 2 : (scanRes?.Item2?.ElementAtOrDefault(465) ?? 2);
                 int gammaComp = !ConstFunctionList.Instance.IsSupportNew22bit ? 0 : (scanRes?.Item2?.ElementAtOrDefault(466) ?? 0);
-                r.SendDataToScanSoftWareSpace(new byte[] { (byte)lowGraySet, (byte)gammaComp }, null, false, "060003d1");
+                ImageQualityCommon.Instance.ImageQualityCommand.SendDataToScanSoftWareSpace(new byte[] { (byte)lowGraySet, (byte)gammaComp }, null, false, "060003d1");
                 // Two zero bytes go to the same address used at the end of the method, so
                 // switching off clears both the airspace and phase flags.
                 ScanBoardAccessor.SendScanBoardParameters.Instance.Accessor.SendData(new PackageRequestV3() { ScanboardAddr = 0x020004C3, DataThree = new byte[2] }, true, null, false);
@@ -478,19 +477,19 @@ namespace ImageQualityEngine.MVVM
                 uint address = isDefaultConfig ? 0u : Convert.ToUInt32(string.Format("370{0}0800", frequencyIndex), 16);
                 // Coefficients, magnitudes and skip-gray are sent in that order, and the first
                 // non-zero result stops the rest, including the bit-width and bit-depth writes.
-                if ((uint)ImageQualityCommon.Instance.ImageQualityCommand.UpLoadGrayCoefficient(new Tuple<byte[], byte[], byte[]>(fineGrayInfo.RGrayCoeffs, fineGrayInfo.GGrayCoeffs, fineGrayInfo.BGrayCoeffs), null, false, address) != 0)
+                if (ImageQualityCommon.Instance.ImageQualityCommand.UpLoadGrayCoefficient(new Tuple<byte[], byte[], byte[]>(fineGrayInfo.RGrayCoeffs, fineGrayInfo.GGrayCoeffs, fineGrayInfo.BGrayCoeffs), null, false, address) != 0)
                 {
                     return;
                 }
                 address = isDefaultConfig ? 0u : Convert.ToUInt32(string.Format("370{0}2000", frequencyIndex), 16);
-                if ((uint)ImageQualityCommon.Instance.ImageQualityCommand.UpLoadGrayMagnitude(fineGrayInfo.Magnitudes, null, false, address) != 0)
+                if (ImageQualityCommon.Instance.ImageQualityCommand.UpLoadGrayMagnitude(fineGrayInfo.Magnitudes, null, false, address) != 0)
                 {
                     return;
                 }
                 address = isDefaultConfig ? 0u : Convert.ToUInt32(string.Format("370{0}2012", frequencyIndex), 16);
                 // The second byte packs the R level into the low nibble and G into the high
                 // nibble. R = 3 and G = 5 give 0x53.
-                if ((uint)ImageQualityCommon.Instance.ImageQualityCommand.UploadSkipGray(new byte[] { (byte)(IsCheckStartGrayLevel ? 85 : 0), (byte)(SelectGrayLevelR + (SelectGrayLevelG << 4)), (byte)SelectGrayLevelB }, address) != 0)
+                if (ImageQualityCommon.Instance.ImageQualityCommand.UploadSkipGray(new byte[] { (byte)(IsCheckStartGrayLevel ? 85 : 0), (byte)(SelectGrayLevelR + (SelectGrayLevelG << 4)), (byte)SelectGrayLevelB }, address) != 0)
                 {
                     return;
                 }

@@ -101,7 +101,7 @@ namespace ImageQualityEngine.MVVM
                             // thread until it finishes, so the display updates below see the final
                             // state. A return inside the lambda only ends the upload; the setter
                             // carries on.
-                            Task.WaitAll(Task.Run(new Action(() =>
+                            Task.WaitAll(Task.Run(() =>
                             {
                                 if (LedColorGamutInfo != null && LedColorGamutInfo.LEDColorGamnut != null)
                                 {
@@ -215,7 +215,7 @@ namespace ImageQualityEngine.MVVM
                                         }
                                     }
                                 }
-                            })));
+                            }));
                         }
 
                         if (LedColorGamutInfo != null)

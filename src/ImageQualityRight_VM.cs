@@ -293,8 +293,7 @@ namespace ImageQualityEngine.MVVM
             {
                 for (int i = 0; i < ColorGamutGridSource_Manual.Count; i++)
                 {
-                    ColorGamutGrid item = new ColorGamutGrid();
-                    item = ColorGamutGridSource_Manual[i];
+                    ColorGamutGrid item = ColorGamutGridSource_Manual[i];
                     switch (i)
                     {
                         case 0:
@@ -586,7 +585,7 @@ namespace ImageQualityEngine.MVVM
                         var tmp=   ColorManagerCoefConvert.GetICCgamutCoverge(new LEDColorGamutInfo() { LEDColorGamnut = lEDColorGamutInfo.LEDColorGamnut, TargetColorGamnut = (CommonData.ColorGamut)item.Value });
                         if (tmp!=null)
                         {
-                            item.DispalyName = ((CommonData.ColorGamut)item.Value).Name + "(" + ((double)tmp.Item2 * 100).ToString("N2")+"%)";
+                            item.DispalyName = ((CommonData.ColorGamut)item.Value).Name + "(" + (tmp.Item2 * 100).ToString("N2")+"%)";
                         }
                     }
                 }

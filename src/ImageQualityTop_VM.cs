@@ -292,7 +292,7 @@ namespace ImageQualityEngine.MVVM
             IImaeQuality iImaeQuality = ImageQuality.DataContext as IImaeQuality;
             if (iImaeQuality != null)
             {
-                iImaeQuality.CollectHz = new Func<float, bool>((float hz) =>
+                iImaeQuality.CollectHz = hz =>
                 {
                     if (LightGunCommon.Instance.SwitchHz(hz))
                     {
@@ -304,9 +304,9 @@ namespace ImageQualityEngine.MVVM
                         return false;
                     }
                     
-                });
+                };
 
-                iImaeQuality.SetHz = new Func<float, bool>(((float hz) =>
+                iImaeQuality.SetHz = hz =>
                 {
                     bool sendframeData = true;
                     bool.TryParse(ConfigurationManager.AppSettings["SendFrameData"].ToString(), out sendframeData);
@@ -323,9 +323,9 @@ namespace ImageQualityEngine.MVVM
                         return true;
                     }
 
-                }));
+                };
 
-                iImaeQuality.SetModeData = new Func<string, bool>(((string modeName) =>
+                iImaeQuality.SetModeData = modeName =>
                 {
                     bool sendmodeData = true;
                     bool.TryParse(ConfigurationManager.AppSettings["SendModeData"].ToString(), out sendmodeData);
@@ -337,16 +337,16 @@ namespace ImageQualityEngine.MVVM
                     {
                         return true;
                     }
-                }));
+                };
 
-                iImaeQuality.ResetModeConfig = new Action(() =>
+                iImaeQuality.ResetModeConfig = () =>
                 {
                     ResetModeConfig();                    
-                });
+                };
 
-                iImaeQuality.CollectStatus_Action = new Action<CollectStatus>((CollectStatus status) =>
+                iImaeQuality.CollectStatus_Action = status =>
                  {
-                 });
+                 };
             }
 
 
