@@ -180,7 +180,7 @@ namespace ImageQualityEngine.MVVM
                                 {
                                     // SelectIndex is placed as a hex digit in the address, so
                                     // index 1 gives 0x37010800. An index of 10 or more would add a
-                                    // digit and shift the whole address. Each upload returns 0 on
+                                    // digit and shift the whole address. Each upload returns OK on
                                     // success. Any other value stops the sequence before registers
                                     // are written, so the card never gets registers without
                                     // coefficients.
@@ -188,13 +188,13 @@ namespace ImageQualityEngine.MVVM
 Tuple.Create(ledFineGrayInfo.RGrayCoeffs, ledFineGrayInfo.GGrayCoeffs, ledFineGrayInfo.BGrayCoeffs),
 null,
 false,
-Convert.ToUInt32(string.Format("370{0}0800", SelectIndex), 16)) != 0) return;
+Convert.ToUInt32(string.Format("370{0}0800", SelectIndex), 16)) != NovaResult.OK) return;
 
                                     if (ImageQualityCommon.Instance.ImageQualityCommand.UpLoadGrayMagnitude(
                                             ledFineGrayInfo.Magnitudes,
 null,
 false,
-Convert.ToUInt32(string.Format("370{0}2000", SelectIndex), 16)) != 0) return;
+Convert.ToUInt32(string.Format("370{0}2000", SelectIndex), 16)) != NovaResult.OK) return;
 
                                     // This is a three-byte skip-gray record. The first byte is
                                     // 0x55 when skipping is enabled and 0 otherwise. The second
@@ -202,7 +202,7 @@ Convert.ToUInt32(string.Format("370{0}2000", SelectIndex), 16)) != 0) return;
                                     // which assumes both fit in 4 bits. The third byte is B.
                                     if (ImageQualityCommon.Instance.ImageQualityCommand.UploadSkipGray(
                                       new byte[] { (byte)((ImageQualityRight_VM.IsCheckStartGrayLevel) ? 0x55 : 0x00), (byte)(ImageQualityRight_VM.SelectGrayLevelR + (ImageQualityRight_VM.SelectGrayLevelG << 4)), (byte)ImageQualityRight_VM.SelectGrayLevelB },
-                                      Convert.ToUInt32(string.Format("370{0}2012", SelectIndex), 16)) != 0) return;
+                                      Convert.ToUInt32(string.Format("370{0}2012", SelectIndex), 16)) != NovaResult.OK) return;
                                 }
 
                                 // ChipManager.NewGammaParam is filled before the two scan-space

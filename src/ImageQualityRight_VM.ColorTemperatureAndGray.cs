@@ -226,10 +226,10 @@ namespace ImageQualityEngine.MVVM
                         _backUpData = result.Item2;
 
                         //2.下发设置18bit数据
-                        uint sendRes = (uint)ImageQualityCommon.Instance.ImageQualityCommand.Set18bitSwitc(new byte[] { value ? (byte)5 : (byte)0 });
-                        // On a non-zero result only the field is cleared; the 18bit+ table below
+                        var sendRes = ImageQualityCommon.Instance.ImageQualityCommand.Set18bitSwitc(new byte[] { value ? (byte)5 : (byte)0 });
+                        // On a result other than OK only the field is cleared; the 18bit+ table below
                         // is still computed and sent.
-                        if (sendRes != 0)
+                        if (sendRes != NovaResult.OK)
                         {
                             send18Bit = false;
                             LogHelper.WriteLog(new MsgInfo() { FileNamePath = PathEnum.BusinessLog, Content = "18bit开关下发失败." });
@@ -476,20 +476,20 @@ namespace ImageQualityEngine.MVVM
                 // In the default case 0 is passed instead.
                 uint address = isDefaultConfig ? 0u : Convert.ToUInt32(string.Format("370{0}0800", frequencyIndex), 16);
                 // Coefficients, magnitudes and skip-gray are sent in that order, and the first
-                // non-zero result stops the rest, including the bit-width and bit-depth writes.
-                if (ImageQualityCommon.Instance.ImageQualityCommand.UpLoadGrayCoefficient(new Tuple<byte[], byte[], byte[]>(fineGrayInfo.RGrayCoeffs, fineGrayInfo.GGrayCoeffs, fineGrayInfo.BGrayCoeffs), null, false, address) != 0)
+                // result other than OK stops the rest, including the bit-width and bit-depth writes.
+                if (ImageQualityCommon.Instance.ImageQualityCommand.UpLoadGrayCoefficient(new Tuple<byte[], byte[], byte[]>(fineGrayInfo.RGrayCoeffs, fineGrayInfo.GGrayCoeffs, fineGrayInfo.BGrayCoeffs), null, false, address) != NovaResult.OK)
                 {
                     return;
                 }
                 address = isDefaultConfig ? 0u : Convert.ToUInt32(string.Format("370{0}2000", frequencyIndex), 16);
-                if (ImageQualityCommon.Instance.ImageQualityCommand.UpLoadGrayMagnitude(fineGrayInfo.Magnitudes, null, false, address) != 0)
+                if (ImageQualityCommon.Instance.ImageQualityCommand.UpLoadGrayMagnitude(fineGrayInfo.Magnitudes, null, false, address) != NovaResult.OK)
                 {
                     return;
                 }
                 address = isDefaultConfig ? 0u : Convert.ToUInt32(string.Format("370{0}2012", frequencyIndex), 16);
                 // The second byte packs the R level into the low nibble and G into the high
                 // nibble. R = 3 and G = 5 give 0x53.
-                if (ImageQualityCommon.Instance.ImageQualityCommand.UploadSkipGray(new byte[] { (byte)(IsCheckStartGrayLevel ? 85 : 0), (byte)(SelectGrayLevelR + (SelectGrayLevelG << 4)), (byte)SelectGrayLevelB }, address) != 0)
+                if (ImageQualityCommon.Instance.ImageQualityCommand.UploadSkipGray(new byte[] { (byte)(IsCheckStartGrayLevel ? 85 : 0), (byte)(SelectGrayLevelR + (SelectGrayLevelG << 4)), (byte)SelectGrayLevelB }, address) != NovaResult.OK)
                 {
                     return;
                 }
