@@ -18,14 +18,14 @@ namespace Common.ImageQuality.CommonData
         public static double[] ToXYZ(double x, double y, double lum)
             => y <= 0 ? new double[3] : new[] { x / y * lum, lum, (1 - x - y) / y * lum };
 
-        /// <summary>Columns are the XYZ of the gamut's red, green and blue at full level.</summary>
-        private static double[,] PrimaryMatrix(ColorGamut gamut)
+        /// <summary>Columns are the XYZ of the gamut's red, green and blue at full level, or at luminance 1.</summary>
+        private static double[,] PrimaryMatrix(ColorGamut gamut, bool unitLuminance = false)
         {
             var points = new[] { gamut.RedPoint, gamut.GreenPoint, gamut.BluePoint };
             var m = new double[3, 3];
             for (int c = 0; c < 3; c++)
             {
-                var xyz = ToXYZ(points[c].X, points[c].Y, points[c].Lum);
+                var xyz = ToXYZ(points[c].X, points[c].Y, unitLuminance ? 1 : points[c].Lum);
                 for (int r = 0; r < 3; r++) m[r, c] = xyz[r];
             }
             return m;
@@ -176,14 +176,8 @@ namespace Common.ImageQuality.CommonData
         /// <summary>The primaries' luminances that mix to white (x, y), scaled so that none exceeds the gamut's own.</summary>
         public static double[] GetRGBLumForWhite(double x, double y, ColorGamut gamut)
         {
-            var chroma = new double[3, 3];
             var points = new[] { gamut.RedPoint, gamut.GreenPoint, gamut.BluePoint };
-            for (int c = 0; c < 3; c++)
-            {
-                var xyz = ToXYZ(points[c].X, points[c].Y, 1);
-                for (int r = 0; r < 3; r++) chroma[r, c] = xyz[r];
-            }
-            var inverse = Invert(chroma);
+            var inverse = Invert(PrimaryMatrix(gamut, unitLuminance: true));
             if (inverse == null) return null;
             var lums = Multiply(inverse, ToXYZ(x, y, 1));
             if (lums.Any(l => l <= 0)) return null;
